@@ -97,10 +97,7 @@ namespace example
 					contentService.GetChildren(int.Parse(a[1])).ToList().ForEach(Show);
 					break;
 				default:
-					Console.WriteLine("commands: type <alias> <property>... | new <parentId> <alias> <name> | show <id>"
-						+ " | create <parentId> <alias> <name> [publish] [<property>=<value>]... | update <id> [publish] [<property>=<value>]..."
-						+ " | find <id> <rootAlias> <alias> | ancestor <id> <ancestorAlias> <property>"
-						+ " | ensure <parentId> <rootAlias> <alias> <name> | order <parentId> <id,id,...> | sort <parentId>");
+					Console.WriteLine("commands: type new show create update find ancestor ensure order sort (see the README)");
 					break;
 			}
 		}
