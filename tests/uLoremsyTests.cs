@@ -69,6 +69,7 @@ namespace tests
 			Assert.Equal("Parent", doc.GetValue("parent"));
 			Assert.Equal("Grand", doc.GetValue("grand"));
 			Assert.Equal("plain text", doc.GetValue("text"));
+			Assert.Equal("", contentService.CreateContent("Top", -1, "tokenPage").GetValue("parent"));
 		}
 	}
 }

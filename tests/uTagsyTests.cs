@@ -56,6 +56,8 @@ namespace tests
 			var doc = New("Doc", inner.Id, "ancPage");
 
 			Assert.Equal("inner", IContentHelper.GetValueFromAncestor(doc, "ancHome", "title"));
+			Assert.Equal("", IContentHelper.GetValueFromAncestor(doc, "ancPage", "title"));
+			Assert.Equal("", IContentHelper.GetValueFromAncestor(doc, "noSuchAlias", "title"));
 		}
 
 		[Fact]

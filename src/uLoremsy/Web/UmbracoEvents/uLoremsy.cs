@@ -155,9 +155,9 @@ namespace uLoremsy.Web.UmbracoEvents
 			{
 				// Each "Document.Parent." prefix climbs one level, so
 				// "Document.Parent.Parent.Name" resolves the grandparent's name through two
-				// recursive calls.
+				// recursive calls; past the top level it yields an empty string.
 				var parentDocument = contentService.GetById(document.ParentId);
-				value = GetFromStandardValues(contentService, parentDocument,
+				value = parentDocument == null ? string.Empty : GetFromStandardValues(contentService, parentDocument,
 					xmlValue.Replace("Document.Parent", "Document"));
 
 			}

@@ -77,9 +77,15 @@ namespace uTagsy.Web.Helpers
 
 		public static string GetValueFromAncestor(IContent doc, string ancestorAlias, string propertyAlias)
 		{
-			// The same alias serves as both the root to climb to and the item to find.
-			var ancestor = GetIContentByAlias(doc, ancestorAlias, ancestorAlias);
-			return ancestor.GetValue(propertyAlias).ToString();
+			IContentService contentService = UmbracoContext.Current.Application.Services.ContentService;
+			// Climbs from the item itself to the nearest item of the alias; none is found past the top level.
+			var ancestor = doc;
+			while (ancestor != null && ancestor.ContentType.Alias != ancestorAlias)
+			{
+				ancestor = ancestor.ParentId == -1 ? null : contentService.GetById(ancestor.ParentId);
+			}
+			var value = ancestor == null ? null : ancestor.GetValue(propertyAlias);
+			return value == null ? string.Empty : value.ToString();
 		}
 
 		public static IContent CreateContentNode(string nodeName, string nodeTypeAlias, Dictionary<string, object> properties, int parentId, bool publish)
