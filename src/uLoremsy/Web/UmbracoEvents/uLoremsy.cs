@@ -30,8 +30,7 @@ namespace uLoremsy.Web.UmbracoEvents
 			string trees = File.ReadAllText(HttpContext.Current.Server.MapPath(configFile));
 
 			XDocument loremsy = XDocument.Parse(trees);
-			var root = loremsy.FirstNode;
-			var treesXml = root.Document.Descendants("tree");
+			var treesXml = loremsy.Descendants("tree");
 			// The wildcard tree runs before the tree matched by root name, so a specific tree's
 			// values only fill fields the wildcard left empty.
 			XElement treeWildcardXml = GetuLoremsyTreeWildcard(treesXml);
@@ -42,7 +41,7 @@ namespace uLoremsy.Web.UmbracoEvents
 			XElement treeXml = GetuLoremsyTreeXElem(sender, e.Entity, treesXml);
 			if (treeXml != null)
 			{
-				IContent updatedDocument = ProcessTree(sender, e.Entity, treeXml);
+				ProcessTree(sender, e.Entity, treeXml);
 			}
 		}
 		public void OnApplicationStarting(UmbracoApplicationBase umbracoApplication, ApplicationContext applicationContext)
@@ -119,8 +118,7 @@ namespace uLoremsy.Web.UmbracoEvents
 					value = DateTime.UtcNow.ToString();
 					break;
 				case "Document.Id":
-					int parentId = document.Id;
-					value = parentId.ToString();
+					value = document.Id.ToString();
 					break;
 				case "Document.DateCreated":
 					value = document.CreateDate.ToString();
