@@ -1,4 +1,3 @@
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Umbraco.Core.Models;
@@ -40,14 +39,13 @@ namespace uTagsy.Web.Helpers
 				}
 				root = contentService.GetById(root.ParentId);
 			}
-			var queue = new Queue();
+			var queue = new Queue<IContent>();
 			queue.Enqueue(root);
 			// Direct children are checked before the queue is drained, and the root itself is also
 			// checked when dequeued, so a root whose alias matches is returned only after its
 			// children are checked.
-			foreach (IContent doc in contentService.GetChildren(root.Id))
+			foreach (IContent childDoc in contentService.GetChildren(root.Id))
 			{
-				IContent childDoc = doc;
 				if (childDoc.ContentType.Alias == alias)
 				{
 					return childDoc;
@@ -58,7 +56,7 @@ namespace uTagsy.Web.Helpers
 			// the root has the alias.
 			while (queue.Count > 0)
 			{
-				IContent doc = (IContent)queue.Dequeue();
+				IContent doc = queue.Dequeue();
 				if (doc.ContentType.Alias == alias)
 				{
 					return doc;
