@@ -204,10 +204,10 @@ namespace uLoremsy.Web.UmbracoEvents
 			return trees.Where(x => x.Attribute("nodeName").Value == "*").SingleOrDefault(x => x.Attribute("enabled").Value == "true");
 		}
 
-		private IContent GetRoot(IContentService contentService, IContent sender)
+		private IContent GetRoot(IContentService contentService, IContent document)
 		{
 			var doSearch = true;
-			IContent doc = sender;
+			IContent doc = document;
 			while (doSearch)
 			{
 				// A ParentId of -1 marks the top level, which ends the climb.
